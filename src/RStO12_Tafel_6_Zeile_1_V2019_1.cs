@@ -102,7 +102,7 @@ namespace Subassembly {
                 // A compile error escapes the static constructor, so the type cannot be used for
                 // the rest of the process.
                 if (results.Errors.HasErrors)
-                    throw new System.ApplicationException("Failed to compile assembly from source!" + results.Errors.ToString());
+                    throw new System.ApplicationException("Failed to compile assembly from source!" + string.Join(Environment.NewLine, new System.Collections.ArrayList(results.Errors).ToArray()));
             }
         }
 

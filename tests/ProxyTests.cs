@@ -32,6 +32,12 @@ public class ProxyTests : IDisposable {
         return (process.ExitCode, output, err);
     }
 
+    // Writes the template with a write time later than the proxy DLL's.
+    private void WriteTemplateLater(string text) {
+        File.WriteAllText(Template, text);
+        File.SetLastWriteTime(Template, File.GetLastWriteTime(Dll).AddSeconds(2));
+    }
+
     [Fact]
     public void CallsReachTheCompiledTemplate() {
         var run = Run();
@@ -48,8 +54,18 @@ public class ProxyTests : IDisposable {
         Assert.Contains("Draw" + Values, Run().Out);
         Assert.Equal(compiled, File.GetLastWriteTimeUtc(Dll));
 
-        File.WriteAllText(Template, File.ReadAllText(Template).Replace("\"Draw\"", "\"Redraw\""));
-        File.SetLastWriteTime(Template, File.GetLastWriteTime(Dll).AddSeconds(2));
+        WriteTemplateLater(File.ReadAllText(Template).Replace("\"Draw\"", "\"Redraw\""));
         Assert.Contains("Redraw" + Values, Run().Out);
+    }
+
+    [Fact]
+    public void TemplateThatDoesNotCompileFailsWithTheErrorsAndLeavesNoDll() {
+        Assert.Equal(0, Run().Code);
+        WriteTemplateLater("class {");
+        var run = Run();
+        Assert.NotEqual(0, run.Code);
+        Assert.Contains("Failed to compile assembly from source!", run.Err);
+        Assert.Contains("error CS1001", run.Err);
+        Assert.False(File.Exists(Dll));
     }
 }
