@@ -32,8 +32,7 @@ namespace Subassembly {
 
             bool ifNeedToCompile = false;
             // Compile when the DLL is missing, or when the template was written after it; a DLL
-            // present with no template is left as it is, and with neither file present the
-            // constructor returns and nothing is loaded.
+            // present with no template is loaded as it is.
             if (!File.Exists(realSubassemblyDllFile))
                 ifNeedToCompile = true;
             else if (File.Exists(realSubassemblyTemplateFile)) {
@@ -44,8 +43,6 @@ namespace Subassembly {
                 if (dllWriteTime < templateWriteTime)
                     ifNeedToCompile = true;
             }
-            else
-                return;
 
             if (ifNeedToCompile) {
                 string codes = File.ReadAllText(realSubassemblyTemplateFile);
@@ -71,12 +68,10 @@ namespace Subassembly {
 
         // Initialize interface methods
         private static void InitializeMethods(string dllFile) {
-            // Any load failure is swallowed, leaving the instance and the cached methods null;
-            // calls to Draw and the other entries then throw when invoked.
+            // A load failure fails the static constructor, carrying its cause.
             try {
                 Assembly assembly = Assembly.LoadFrom(dllFile);
-                // The template must produce this exact namespace and class name, or the load fails
-                // silently through the catch below.
+                // The template must produce this exact namespace and class name, or the load fails.
                 Type type = assembly.GetType("Autodesk.SubassemblyComposer.CivilRuntime.RStO12_Tafel_6_Zeile_1_V2019_1", true);
                 _DrawMethod = type.GetMethod("Draw");
                 _GetLogicalNamesMethod = type.GetMethod("GetLogicalNames");
@@ -84,7 +79,8 @@ namespace Subassembly {
                 _GetOutputParametersMethod = type.GetMethod("GetOutputParameters");
                 _subassemblyProxy = Activator.CreateInstance(type);
             }
-            catch (Exception) {
+            catch (Exception e) {
+                throw new System.ApplicationException("Failed to load " + dllFile + "!", e);
             }
         }
 

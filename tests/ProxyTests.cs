@@ -56,6 +56,9 @@ public class ProxyTests : IDisposable {
 
         WriteTemplateLater(File.ReadAllText(Template).Replace("\"Draw\"", "\"Redraw\""));
         Assert.Contains("Redraw" + Values, Run().Out);
+
+        File.Delete(Template);
+        Assert.Contains("Redraw" + Values, Run().Out);
     }
 
     [Fact]
