@@ -89,7 +89,7 @@ namespace Subassembly {
             string sourceCodes,
             string[] assembliesReferenced,
             string outputDLLPath) {
-            // Passing true compiles to memory, yet the output path set here still controls where
+            // Passing true adds debug information; the output path set here controls where
             // the DLL is written.
             System.CodeDom.Compiler.CompilerParameters cp = new System.CodeDom.Compiler.CompilerParameters(assembliesReferenced, outputDLLPath, true);
             cp.GenerateExecutable = false;
